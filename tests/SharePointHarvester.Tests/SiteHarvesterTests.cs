@@ -14,12 +14,11 @@ namespace SharePointHarvester.Tests
     public class SiteHarvesterTests
     {
         private static readonly string _sample = Path.Combine(AppContext.BaseDirectory, "sample.xml");
-        private static readonly string[] _allWebs = { "Root", "Team", "Team Archive", "Publishing" };
 
         [Fact]
         public void WebFoundGivesEveryWebDepthFirstOrTheRootAloneWhenNotRecursive()
         {
-            Assert.Equal(_allWebs, FoundWebs(new SiteHarvester(_sample, true)));
+            Assert.Equal(new[] { "Root", "Team", "Team Archive", "Publishing" }, FoundWebs(new SiteHarvester(_sample, true)));
             Assert.Equal(new[] { "Root" }, FoundWebs(new SiteHarvester(_sample, false)));
 
             SiteHarvester byDefault = new SiteHarvester();
