@@ -200,13 +200,10 @@ namespace SharePointHarvester
                                 // children.
                                 foreach (SPWeb subSubWeb in GetNextWeb(w))
                                 {
-                                    using (SPWeb innerWeb = subSubWeb)
-                                    {
-                                        // Each yielded web is disposed as soon as the caller moves
-                                        // on to the next one. Copy whatever you need from it
-                                        // inside the loop body.
-                                        yield return subSubWeb;
-                                    }
+                                    // Each yielded web is disposed by the level that opened it,
+                                    // once the caller has moved past it and its sub webs. Copy
+                                    // whatever you need from it inside the loop body.
+                                    yield return subSubWeb;
                                 }
                             }
                         }

@@ -51,6 +51,7 @@ namespace Microsoft.SharePoint
     public class SPWeb : IDisposable
     {
         private XElement _element;
+        private bool _disposed;
 
         internal SPWeb(XElement element)
         {
@@ -64,7 +65,11 @@ namespace Microsoft.SharePoint
 
         public IEnumerable<SPWeb> Webs
         {
-            get { return _element.Elements("Web").Select(e => new SPWeb(e)); }
+            get
+            {
+                ObjectDisposedException.ThrowIf(_disposed, this);
+                return _element.Elements("Web").Select(e => new SPWeb(e));
+            }
         }
 
         public IEnumerable<SPContentType> ContentTypes
@@ -83,10 +88,11 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// Frees nothing: the web is held in memory.
+        /// Closes the web: its sub webs can no longer be listed.
         /// </summary>
         public void Dispose()
         {
+            _disposed = true;
         }
     }
 
